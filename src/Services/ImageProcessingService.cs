@@ -466,6 +466,31 @@ namespace DRATEREX.MVVM.Services
         }
         #endregion
 
+        #region HP Percent
+        /// <summary>
+        /// The HP bar in the 1280x720 client.
+        /// </summary>
+        private static readonly Rect HpBar = new Rect(20, 15, 240, 10);
+
+        /// <summary>
+        /// Writes the red share (0-100) of the HP bar to LogService.HpPercent.
+        /// </summary>
+        public void HPPercent()
+        {
+            lock (_lock)
+            {
+                _screenCaptureService.UpdatePicture();
+
+                using Mat picture = _screenCaptureService.Picture.ToMat();
+                using Mat bar = new Mat(picture, HpBar);
+                using Mat red = new Mat();
+                // BGRA: red above 150, green and blue below 100
+                Cv2.InRange(bar, new Scalar(0, 0, 150, 0), new Scalar(100, 100, 255, 255), red);
+                _logService.HpPercent = Cv2.CountNonZero(red) * 100 / (HpBar.Width * HpBar.Height);
+            }
+        }
+        #endregion
+
         #region SearchArea Enum
 
         /// <summary>

@@ -1,0 +1,8 @@
+using DevExpress.Mvvm;
+
+namespace DRATEREX.Core
+{
+    public abstract class ViewModel : BindableBase
+    {
+    }
+}

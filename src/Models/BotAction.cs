@@ -1,0 +1,9 @@
+namespace DRATEREX.MVVM.Models
+{
+    public class BotAction
+    {
+        public BotActionName Name { get; set; }
+
+        public int Priority { get; set; }
+    }
+}

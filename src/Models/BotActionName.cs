@@ -1,0 +1,9 @@
+namespace DRATEREX.MVVM.Models
+{
+    public enum BotActionName
+    {
+        BookmarkLocation,
+        AndroidJunkyard,
+        SecretNemesisBase
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRATEREX.MVVM.Models
+{
+    public enum StatisticsType
+    {
+        KILLED
+    }
+}

@@ -111,10 +111,6 @@ namespace DRATEREX.MVVM.Services
                     {
                         // Blocking is used because this loop runs on its own long-running thread.
                         var newList = GetGameListAsync().GetAwaiter().GetResult();
-                        // Each pass assigns a new list, so the reference check in the setter
-                        // always differs and PropertyChanged is raised every second from this
-                        // background thread.
-                        GameList = newList;
 
                         if (newList.Count != GameList.Count)
                         {

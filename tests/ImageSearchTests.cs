@@ -79,6 +79,32 @@ namespace DRATEREX.Tests
         }
 
         [Fact]
+        public void MaskMaxWhiteLeavesTheTemplatesBrightPixelsOutOfTheMatch()
+        {
+            // A white frame around a grey pattern; on screen the pattern sits on the background.
+            var template = new Bitmap(40, 40);
+            var picture = new Bitmap(1280, 720);
+            var random = new System.Random(1);
+            using (Graphics graphics = Graphics.FromImage(picture))
+                graphics.Clear(Color.SlateGray);
+            for (int x = 0; x < 40; x++)
+                for (int y = 0; y < 40; y++)
+                {
+                    bool inner = x >= 10 && x < 30 && y >= 10 && y < 30;
+                    int value = random.Next(30, 200);
+                    template.SetPixel(x, y, inner ? Color.FromArgb(value, value, value) : Color.White);
+                    if (inner)
+                        picture.SetPixel(500 + x, 300 + y, template.GetPixel(x, y));
+                }
+            _services.GetRequiredService<ScreenCaptureService>().Picture = picture;
+
+            Assert.False(ImageProcessing.SimpleImageSearch(template));
+            Assert.True(ImageProcessing.SimpleImageSearch(template, maskMinBlack: 20, maskMaxWhite: 220));
+            Assert.Equal(new Point(500, 300), ImageProcessing.FoundCoordsLT);
+            Assert.True(ImageProcessing.SimpleImageSearch(template, maskMaxWhite: 220));
+        }
+
+        [Fact]
         public void HPPercentReadsTheRedShareOfTheBar()
         {
             var picture = new Bitmap(1280, 720);

@@ -56,13 +56,15 @@ namespace DRATEREX.MVVM.Services
             // other thread touches it meanwhile.
             await Task.Factory.StartNew(() =>
             {
-                try
+                // Process names are looked up without the ".exe" suffix, so stripping it lets
+                // the field hold either form.
+                foreach (Process process in Process.GetProcessesByName( _GameProcessName.Replace(".exe", string.Empty)))
+                using (process)
                 {
-                    // Process names are looked up without the ".exe" suffix, so stripping it lets
-                    // the field hold either form.
-                    foreach (Process process in Process.GetProcessesByName( _GameProcessName.Replace(".exe", string.Empty)))
+                    try
                     {
-                        // Processes without a main window title are skipped.
+                        // Processes without a main window title are skipped, and so is one that
+                        // exits or denies access while it is read; the others stay listed.
                         if (!string.IsNullOrEmpty(process.MainWindowTitle))
                         {
                             newList.Add(new Game
@@ -74,8 +76,8 @@ namespace DRATEREX.MVVM.Services
                             });
                         }
                     }
+                    catch { }
                 }
-                catch { }
             });
 
             return newList;

@@ -237,7 +237,7 @@ namespace DRATEREX.MVVM.Services
                                 // Custom coordinates must lie inside the capture, otherwise
                                 // building the region throws and the call returns false.
                                 if (customCoords == null)
-                                    customCoords = new[] { 0, 0, 1280, 720 }; // Fallback auf Vollbild im GameResolutionMode
+                                    customCoords = new[] { 0, 0, actualWidth, actualHeight }; // Fallback auf Vollbild im GameResolutionMode
 
                                 imgCoords = customCoords;
                                 break;
@@ -248,17 +248,17 @@ namespace DRATEREX.MVVM.Services
                         }
 
 
-                        Mat picture = _screenCaptureService.Picture.ToMat();
+                        using Mat picture = _screenCaptureService.Picture.ToMat();
                         // The region shares pixel data with picture, so disposing picture releases
                         // only its own reference.
-                        Mat imgSrcRaw = new Mat(picture, new Rect(new OpenCvSharp.Point(imgCoords[0], imgCoords[1]), new OpenCvSharp.Size(imgCoords[2] - imgCoords[0], imgCoords[3] - imgCoords[1])));
+                        using Mat imgSrcRaw = new Mat(picture, new Rect(new OpenCvSharp.Point(imgCoords[0], imgCoords[1]), new OpenCvSharp.Size(imgCoords[2] - imgCoords[0], imgCoords[3] - imgCoords[1])));
                         picture.Dispose();
 
-                        Mat imgSource = new Mat();
-                        Mat imgTemplate = imageTemplate.ToMat();
-                        Mat imgTemp = new Mat();
-                        Mat matchResult = new Mat();
-                        Mat threshImg = new Mat();
+                        using Mat imgSource = new Mat();
+                        using Mat imgTemplate = imageTemplate.ToMat();
+                        using Mat imgTemp = new Mat();
+                        using Mat matchResult = new Mat();
+                        using Mat threshImg = new Mat();
 
                         // Convert color channel order
                         Cv2.CvtColor(imgSrcRaw, imgSource, ColorConversionCodes.BGR2RGB);
@@ -272,8 +272,8 @@ namespace DRATEREX.MVVM.Services
                         if (maskMinBlack > 0 || maskMaxWhite < 255)
                         {
                             // 1. Template in Graustufen konvertieren
-                            Mat grayTemplate = new Mat();
-                            Mat mask = new Mat();
+                            using Mat grayTemplate = new Mat();
+                            using Mat mask = new Mat();
 
                             Cv2.CvtColor(imgTemp, grayTemplate, ColorConversionCodes.RGB2GRAY);
 
@@ -290,15 +290,17 @@ namespace DRATEREX.MVVM.Services
                             // 3. Maske mit der Weiß-Schwelle neu erstellen
                             if (maskMaxWhite < 255)
                             {
-                                // This call writes the same mask, so when both bounds are set the
-                                // black threshold result is replaced. Pixels above 0 become
-                                // maskMaxWhite, and pure black becomes 0.
-                                var maxThreshold = Cv2.Threshold(grayTemplate, mask,
-                                    0, maskMaxWhite, ThresholdTypes.Binary);
+                                // This call rewrites the mask with both bounds: template pixels
+                                // brighter than maskMaxWhite, or not brighter than a set
+                                // maskMinBlack, become 0 and are left out of matching.
+                                Cv2.InRange(grayTemplate, maskMinBlack > 0 ? maskMinBlack + 1 : 0,
+                                    maskMaxWhite, mask);
                             }
 
                             // 4. TemplateMatch mit Maske durchführen
                             Cv2.MatchTemplate(imgSource, imgTemp, matchResult, TemplateMatchModes.CCoeffNormed, mask);
+                            // Flat screen areas give 0/0 under a mask; those positions count as no match.
+                            Cv2.PatchNaNs(matchResult);
 
                             grayTemplate.Dispose();
                             mask.Dispose();

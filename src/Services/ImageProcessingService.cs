@@ -283,7 +283,7 @@ namespace DRATEREX.MVVM.Services
                                 // Template pixels brighter than maskMinBlack become 255 in the
                                 // mask, and all others become 0, which leaves them out of
                                 // matching.
-                                var minThreshold = Cv2.Threshold(grayTemplate, mask,
+                                Cv2.Threshold(grayTemplate, mask,
                                     maskMinBlack, 255, ThresholdTypes.Binary);
                             }
 
@@ -313,7 +313,7 @@ namespace DRATEREX.MVVM.Services
                         imgSource.Dispose();
 
                         // Apply threshold
-                        var thresholdResult = Cv2.Threshold(matchResult, threshImg, threshold, 255, ThresholdTypes.Tozero);
+                        Cv2.Threshold(matchResult, threshImg, threshold, 255, ThresholdTypes.Tozero);
                         matchResult.Dispose();
 
                         // Count non-zero pixels

@@ -32,15 +32,15 @@ namespace DRATEREX.MVVM.Services
 
                 if (_detectionService.Is(DetectionService.ElementName.IconX))
                 {
-                    bool Click = _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
+                    _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
                 }
                 else if (_detectionService.Is(DetectionService.ElementName.IconExit))
                 {
-                    bool Exit = _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
+                    _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
                 }
                 else if (_detectionService.Is(DetectionService.ElementName.ButtonOk))
                 {
-                    bool ButtonOk = _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
+                    _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
                 }
                 else if (_detectionService.Is(DetectionService.ElementName.MainScreen) && !_detectionService.Is(DetectionService.ElementName.PowerSaveScreen))
                 {
@@ -49,23 +49,23 @@ namespace DRATEREX.MVVM.Services
                 }
                 else if (_imageProcessingService.SimpleImageSearch(GameImageResource.button_select, ImageProcessingService.SearchArea.RightBottom, 0.98, true, 0, null, true, 0, 255))
                 {
-                    bool Select = _inputService.Click(default, 0, 3000, 3);
+                    _inputService.Click(default, 0, 3000, 3);
                 }
                 else if (_imageProcessingService.SimpleImageSearch(GameImageResource.button_confirm, ImageProcessingService.SearchArea.Bottom, 0.98, true, 0, null, true, 0, 255))
                 {
-                    bool Confirm = _inputService.Click(default, 0, 3000, 3);
+                    _inputService.Click(default, 0, 3000, 3);
                 }
                 else if (_detectionService.Is(DetectionService.ElementName.StartScreen))
                 {
-                    bool StartScreenClick = _inputService.Click(new System.Drawing.Point(_imageProcessingService.FoundCoords.X - 600, _imageProcessingService.FoundCoords.Y - 160), 0, 3000, 3);
+                    _inputService.Click(new System.Drawing.Point(_imageProcessingService.FoundCoords.X - 600, _imageProcessingService.FoundCoords.Y - 160), 0, 3000, 3);
                 }
                 else if (_detectionService.Is(DetectionService.ElementName.PowerSaveScreen))
                 {
-                    bool PowerSaveScreenClick = _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 0, 1000);
+                    _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 0, 1000);
                 }
                 else if (_imageProcessingService.SimpleImageSearch(GameImageResource.button_reconnect, ImageProcessingService.SearchArea.Bottom, 0.98, true, 0, null, true, 0, 255))
                 {
-                    bool Reconnect = _inputService.Click(_imageProcessingService.FoundCoords, 0, 3000, 3);
+                    _inputService.Click(_imageProcessingService.FoundCoords, 0, 3000, 3);
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace DRATEREX.MVVM.Services
             if (_detectionService.Is(DetectionService.ElementName.PowerSaveScreen))
             {
                 _logService.Log = MainResources.LostPowerSaveMode;
-                var powerSaveScreenClick = _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 1000, 0);
+                _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 1000, 0);
 
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 while (stopwatch.Elapsed.TotalSeconds < 10)
@@ -198,7 +198,7 @@ namespace DRATEREX.MVVM.Services
                 if (_detectionService.Is(DetectionService.ElementName.PowerSaveScreen))
                 {
                     _logService.Log = MainResources.StillPowerSaveModeLookAtDetection;
-                    var powerSaveScreenClick2 = _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 1000, 0);
+                    _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 1000, 0);
                 }
             }
 
@@ -310,7 +310,7 @@ namespace DRATEREX.MVVM.Services
             if (!_inputService.Click(default, 0, 3000, 3)) return 0;
 
             _logService.Log = MainResources.ClosingWindowForChoosingTeleportPoint;
-            var circle = _inputService.KeyboardInput(VirtualKeyCodeFA.ESCAPE, 1000, 5000);
+            _inputService.KeyboardInput(VirtualKeyCodeFA.ESCAPE, 1000, 5000);
 
             if (_imageProcessingService.SimpleImageSearch(GameImageResource.button_go, ImageProcessingService.SearchArea.Bottom, 0.98, true, 0, null, true, 0, 255))
             {
@@ -326,7 +326,7 @@ namespace DRATEREX.MVVM.Services
 
                     if (_detectionService.Is(DetectionService.ElementName.IconX))
                     {
-                        var clickX = _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
+                        _inputService.Click(_imageProcessingService.FoundCoords, 0, 1000, 3);
                     }
 
                     if (!_inputService.ClickQuit(0, 3000)) return 0;
@@ -374,18 +374,18 @@ namespace DRATEREX.MVVM.Services
 
 
             _logService.Log = MainResources.AutoHuntEnable;
-            var setAh = _inputService.KeyboardInput(VirtualKeyCodeFA.Y, 1000, 0);
+            _inputService.KeyboardInput(VirtualKeyCodeFA.Y, 1000, 0);
 
             _logService.Log = string.Empty;
             _logService.Log = MainResources.OnPowerMode;
-            var powerSaveScreenClick = _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 2000, 0);
+            _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 2000, 0);
 
             if (!_detectionService.Is(DetectionService.ElementName.PowerSaveScreen, 10000))
             {
                 _logService.Log = MainResources.OnPowerModeWaitResult;
-                var powerSaveScreenClick2 = _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 2000, 0);
+                _inputService.KeyboardInput(VirtualKeyCodeFA.F4, 2000, 0);
 
-                var ok2 = _detectionService.Is(DetectionService.ElementName.PowerSaveScreen, 5000);
+                _detectionService.Is(DetectionService.ElementName.PowerSaveScreen, 5000);
             }
             _logService.Log = string.Empty;
 
@@ -406,7 +406,7 @@ namespace DRATEREX.MVVM.Services
                 {
                     _logService.ShowHpPercent = false;
 
-                    var tp = TeleportToTown(); // * if stopping autohunt for fast stop
+                    TeleportToTown(); // * if stopping autohunt for fast stop
 
                     return 1;
                 }
@@ -436,7 +436,7 @@ namespace DRATEREX.MVVM.Services
                         }
                         else
                         {
-                            var startToSettlement = TeleportToTown();
+                            TeleportToTown();
 
                             return 2;
                         }
@@ -456,20 +456,20 @@ namespace DRATEREX.MVVM.Services
                     if (_logService.HpPercent <= minimumHpPercent || _logService.HpPercent <= 20)
                     {
                         _logService.ShowHpPercent = false;
-                        var tp = TeleportToTown();
+                        TeleportToTown();
                         break;
                     }
                     if (stopwatch.Elapsed.TotalMinutes >= timeLimitMin)
                     {
                         _logService.ShowHpPercent = false;
-                        var tp = TeleportToTown();
+                        TeleportToTown();
                         return 1;
                     }
                 }
 
                 if (_detectionService.Is(DetectionService.ElementName.PowerSaveScreen) && !_imageProcessingService.SimpleImageSearch(GameImageResource.icon_dungeon_timer, ImageProcessingService.SearchArea.Right, 0.97, true, 100, null, true, 0, 255))
                 {
-                    var startToSettlement = TeleportToTown();
+                    TeleportToTown();
                     return 1;
                 }
 

@@ -158,8 +158,8 @@ namespace DRATEREX.MVVM.Services
                               int waitMS = 0,
                               int[] customCoords = null,
                               bool selectRandomMatch = true,
-                              int maskMinBlack = 0,   // Neuer Parameter: Minimal schwarz (0-255)
-                              int maskMaxWhite = 255) // Neuer Parameter: Maximal weiß (0-255)
+                              int maskMinBlack = 0,   // Minimal schwarz (0-255)
+                              int maskMaxWhite = 255) // Maximal weiß (0-255)
         {
             lock (_lock)
             {
@@ -176,7 +176,6 @@ namespace DRATEREX.MVVM.Services
                         // Update the Picture                
                         _screenCaptureService.UpdatePicture();
 
-                        // ✅ DYNAMISCHER Screen-Scaling-Fix
                         int actualWidth = _screenCaptureService.Picture.Width;
                         // Areas follow the real capture size on every pass. Example: a 1280x720
                         // capture with Right gives {640, 0, 1280, 720}.
@@ -268,7 +267,7 @@ namespace DRATEREX.MVVM.Services
                         Cv2.CvtColor(imgTemplate, imgTemp, ColorConversionCodes.BGR2RGB);
                         imgTemplate.Dispose();
 
-                        // NEUE LOGIK: Datenbasierte Pixel-Filterung
+                        // Datenbasierte Pixel-Filterung
                         if (maskMinBlack > 0 || maskMaxWhite < 255)
                         {
                             // 1. Template in Graustufen konvertieren

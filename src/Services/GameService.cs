@@ -72,7 +72,7 @@ namespace DRATEREX.MVVM.Services
                                 MainWindowHandle = process.MainWindowHandle,
                                 ProcessId = process.Id,
                                 MainWindowTitle = process.MainWindowTitle,
-                                SubWindowHandle = new System.IntPtr(0)
+                                SubWindowHandle = IntPtr.Zero
                             });
                         }
                     }

@@ -166,7 +166,7 @@ namespace DRATEREX.MVVM.Services
                 try
                 {
                     Stopwatch sw = Stopwatch.StartNew();
-                    Random r1 = new Random();
+                    Random random = new Random();
 
                     while (true)
                     {
@@ -358,7 +358,7 @@ namespace DRATEREX.MVVM.Services
                                 // Without random selection, the first collected match is taken,
                                 // which is the strongest.
                                 if (selectRandomMatch)
-                                    maxLoc = matchPositionsList[r1.Next(0, matchPositionsList.Count)];
+                                    maxLoc = matchPositionsList[random.Next(0, matchPositionsList.Count)];
                                 else
                                     maxLoc = matchPositionsList[0];
                             }
@@ -383,8 +383,8 @@ namespace DRATEREX.MVVM.Services
                             // 40x20 template at (100, 50) in the Right area of a 1280-wide capture
                             // gives X in [750, 770) and Y in [55, 65). The range is never empty,
                             // because Width - Width/4 is always larger than Width/4.
-                            int tComputeRandomX = r1.Next(lMatch.X + imgCoords[0] + imgTemp.Width / 4, lMatch.X + imgCoords[0] + imgTemp.Width - imgTemp.Width / 4);
-                            int tComputeRandomY = r1.Next(lMatch.Y + imgCoords[1] + imgTemp.Height / 4, lMatch.Y + imgCoords[1] + imgTemp.Height - imgTemp.Height / 4);
+                            int tComputeRandomX = random.Next(lMatch.X + imgCoords[0] + imgTemp.Width / 4, lMatch.X + imgCoords[0] + imgTemp.Width - imgTemp.Width / 4);
+                            int tComputeRandomY = random.Next(lMatch.Y + imgCoords[1] + imgTemp.Height / 4, lMatch.Y + imgCoords[1] + imgTemp.Height - imgTemp.Height / 4);
                             FoundMultiCoords.Add(new Point(tComputeRandomX, tComputeRandomY));
                         }
                         // In the multi-match path these come from the last pass, which was the one
@@ -412,8 +412,8 @@ namespace DRATEREX.MVVM.Services
                         if (foundMatch)
                         {
                             // Calculate matching point and return
-                            var x = r1.Next(maxLoc.X + imgCoords[0] + imgTemp.Width / 4, maxLoc.X + imgCoords[0] + imgTemp.Width - imgTemp.Width / 4);
-                            var y = r1.Next(maxLoc.Y + imgCoords[1] + imgTemp.Height / 4, maxLoc.Y + imgCoords[1] + imgTemp.Height - imgTemp.Height / 4);
+                            var x = random.Next(maxLoc.X + imgCoords[0] + imgTemp.Width / 4, maxLoc.X + imgCoords[0] + imgTemp.Width - imgTemp.Width / 4);
+                            var y = random.Next(maxLoc.Y + imgCoords[1] + imgTemp.Height / 4, maxLoc.Y + imgCoords[1] + imgTemp.Height - imgTemp.Height / 4);
                             FoundCoords = new Point(x, y);
 
                             // Calculate Left-Top
